@@ -3,6 +3,7 @@ using System;
 using Agilent.Cdf.Api;
 using Agilent.Cdf.Api.UI;
 using Agilent.Cdf.Api.UI.UIAdapters;
+using UIAdapters = Agilent.Cdf.Api.UI.UIAdapters;
 
 using Agilent.B1500.Nls;
 using Agilent.B1500.DataModels;
