@@ -72,7 +72,7 @@ namespace Tests
         {
             using (Remote remote = Remote.Opened())
             {
-                remote.Send("LOAD " + Block("\u00ef\u00bb\u00bf<Setup Name=\"Loaded\" Kind=\"Application\">\n<Parameter Name=\"V\" Type=\"Numeric\" Value=\"2\" /></Setup>"));
+                remote.Send("LOAD " + Block("xx<Setup Name=\"Loaded\" Kind=\"Application\">\n<Parameter Name=\"V\" Type=\"Numeric\" Value=\"2\" /></Setup>"));
                 Assert.Equal("\"Loaded\";2", remote.Ask("NAME?;NUMB? 'V'"));
             }
         }
