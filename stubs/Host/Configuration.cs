@@ -1,6 +1,8 @@
 // Stand-in for the instrument as the host application configures it: the mainframe and its
 // modules from the data file, with SMU zero cancel, the standby channel and unit diagnosis.
+using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
@@ -106,7 +108,7 @@ namespace Agilent.B1500.Session
         SmuItem(XElement module)
         {
             Target = new Descriptor((string)module.Attribute("Smu"));
-            found = ((string)module.Attribute("Offsets") ?? "").Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries)
+            found = ((string)module.Attribute("Offsets") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(o => double.Parse(o, CultureInfo.InvariantCulture)).ToArray();
             offsets = new double[found.Length];
             IntegTime = new Descriptor("1 PLC");
@@ -123,7 +125,7 @@ namespace Agilent.B1500.Session
                 case "Hc": return new HcItem(module);
                 case "Hv": return new HvItem(module);
             }
-            throw new System.IO.InvalidDataException("Unknown SMU kind '" + (string)module.Attribute("Kind") + "'.");
+            throw new InvalidDataException("Unknown SMU kind '" + (string)module.Attribute("Kind") + "'.");
         }
 
         public bool Subjected { get; set; }
