@@ -1,5 +1,5 @@
 // Stand-in for the host application that loads this plug-in and for its instrument: the service
-// interfaces that src/ calls, with only the members it calls. ServiceEntry (Agilent.B1500.Session)
+// interfaces that src/ calls, with only the members it calls. ServiceEntry
 // implements them in memory from a data file such as bench.xml.
 using System;
 using System.Collections.Generic;

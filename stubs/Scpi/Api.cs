@@ -1,4 +1,4 @@
-// Stand-in for the outside SCPI framework (Agilent.Cdf.Api), which no registry serves: a small
+// Stand-in for the outside SCPI framework, which no registry serves: a small
 // working replacement written from the calls in src/. This file: instrument errors and sessions.
 using System;
 using System.Collections.Generic;

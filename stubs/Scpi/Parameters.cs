@@ -1,4 +1,4 @@
-// Stand-in for the outside SCPI framework (Agilent.Cdf.Api.UI.Scpi), which no registry serves: a
+// Stand-in for the outside SCPI framework, which no registry serves: a
 // small working replacement written from the calls in src/. This file: the parameter types, which
 // parse a client's words into their data elements and format the elements' values as answers.
 using System;

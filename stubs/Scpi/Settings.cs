@@ -1,4 +1,4 @@
-// Stand-in for the outside SCPI framework (Agilent.Cdf.Api.UI), which no registry serves: a small
+// Stand-in for the outside SCPI framework, which no registry serves: a small
 // working replacement written from the calls in src/. This file: the data elements that hold the
 // value of each setting, and the types they carry.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the outside SCPI framework (Agilent.Cdf.Api.UI.Scpi.IO), which no registry serves:
+// Stand-in for the outside SCPI framework, which no registry serves:
 // a small working replacement written from the calls in src/. This file: the TCP server, one
 // session a connection, one program message a line.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the outside SCPI framework (Agilent.Cdf.Api.UI.UIAdapters), which no registry
+// Stand-in for the outside SCPI framework, which no registry
 // serves: a small working replacement written from the calls in src/. This file: the actions
 // that call a handler with the values of its settings.
 using System;
