@@ -31,8 +31,6 @@ namespace Agilent.B1500.Session
         /// </summary>
         internal static Setup Create(XElement element)
         {
-            foreach (XElement parameter in element.Elements("Parameter"))
-                Parameter.Create(parameter);
             switch (Kind(element))
             {
                 case "Classic": return new Setup(element) { Profile = new PrimitiveProfile(element) };

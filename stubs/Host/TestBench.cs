@@ -49,7 +49,7 @@ namespace Agilent.B1500.Session
 
         public void Recall(ITestSetup setup)
         {
-            fixtures.Put(new XElement(((Setup)setup).Element));
+            fixtures.Put(Setup.Create(new XElement(((Setup)setup).Element)));
         }
     }
 
@@ -143,11 +143,10 @@ namespace Agilent.B1500.Session
         /// </summary>
         public void ImportWorkingTestSetup(PackageTransporter transporter)
         {
-            XElement setup;
+            Setup setup;
             try
             {
-                setup = XElement.Load(transporter.Content);
-                Setup.Create(setup);
+                setup = Setup.Create(XElement.Load(transporter.Content));
             }
             catch (Exception ex)
             {
@@ -159,10 +158,9 @@ namespace Agilent.B1500.Session
         /// <summary>
         /// The setup goes into the fixture of its kind, which becomes the working one.
         /// </summary>
-        internal void Put(XElement element)
+        internal void Put(Setup setup)
         {
-            Setup setup = Setup.Create(element);
-            Fixture fixture = setup is ApplicationSetup ? application : Setup.Kind(element) == "Tracer" ? tracer : primitive;
+            Fixture fixture = setup is ApplicationSetup ? application : Setup.Kind(setup.Element) == "Tracer" ? tracer : primitive;
             fixture.Setup = setup;
             Working = fixture;
         }
@@ -345,7 +343,8 @@ namespace Agilent.B1500.Test.Products.ServiceInterface
         public ITestRecord[] Bundle(ITestRecord[] records, Scopes scope)
         {
             Func<ITestRecord, string> key = r => (string)((Session.TestRecord)r).Element.Attribute("Name") + "\n" + (string)((Session.TestRecord)r).Element.Attribute("Tag");
-            return all.Where(r => records.Select(key).Contains(key(r))).ToArray();
+            HashSet<string> wanted = new HashSet<string>(records.Select(key));
+            return all.Where(r => wanted.Contains(key(r))).ToArray();
         }
     }
 }

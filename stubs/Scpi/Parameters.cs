@@ -184,8 +184,8 @@ namespace Agilent.Cdf.Api.UI.Scpi
             string word = Word(token);
             foreach (FieldInfo member in type.GetFields(BindingFlags.Public | BindingFlags.Static))
             {
-                if (ScpiNode.Matches(ScpiName(member) ?? member.Name.ToUpperInvariant(), word)
-                    || string.Equals(word, member.Name, StringComparison.OrdinalIgnoreCase))
+                string name = ScpiName(member);
+                if ((name != null && ScpiNode.Matches(name, word)) || string.Equals(word, member.Name, StringComparison.OrdinalIgnoreCase))
                     return member.GetValue(null);
             }
             throw new InstrumentException(ScpiStatusNumber.IllegalParameterValue, word);
