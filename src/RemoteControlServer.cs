@@ -202,7 +202,7 @@ namespace Agilent.B1500.RemoteControl
                 new ScpiQuery(null, ui.Preset.TestSetupNameListQuery, new ScpiParameter[] { outputTestSetups })));
             currentTestSetupNode.AddChild(new ScpiNode("SELect", new ScpiCommand(new ScpiParameter[] { new StringParameter(ui.Preset.TestSetupName) }, ui.Preset.TestSetupNameCommand), null));
 
-            ScpiNode appTestDefinitionNode = benchNode.AddChild("APPLication");
+            ScpiNode appTestDefinitionNode = benchNode.AddChild("APPlication");
             ListParameter appTestDefinitionNameList = new ListParameter(ui.Application.AppTestDefList);
             appTestDefinitionNameList.OutputParameter = new StringParameter(new StringDataElement(""));
             appTestDefinitionNameList.OutputFormat = ListResponseFormat.QuotedAscii;

@@ -53,10 +53,10 @@ namespace Tests
         {
             using (Remote remote = Remote.Opened())
             {
-                Assert.Equal("\"Idss\",\"Gm\"", remote.Ask("APPL:CAT?"));
+                Assert.Equal("\"Idss\",\"Gm\"", remote.Ask("APP:CAT?"));
                 remote.Send("APPLICATION:SEL 'Idss'");
                 Assert.Equal("\"Idss\";\"nobody\"", remote.Ask("NAME?;STR? 'Operator'"));
-                remote.Send("APPL:SEL 'Nope'");
+                remote.Send("APP:SEL 'Nope'");
                 Assert.Equal(Remote.Rc("Application test definition 'Nope' was not found."), remote.Error());
             }
         }
@@ -105,7 +105,7 @@ namespace Tests
         {
             using (Remote remote = Remote.Opened())
             {
-                remote.Send("APPL:SEL 'Idss'");
+                remote.Send("APP:SEL 'Idss'");
                 Assert.Equal("0.2", remote.Ask("NUMB? 'Vd'"));
                 remote.Send("NUMB 'Vd',1.25;STR 'Gate','SMU1';STR 'Operator','me'");
                 Assert.Equal("1.25;\"SMU1\";\"me\"", remote.Ask("NUMB? 'Vd';STR? 'Gate';STR? 'Operator'"));

@@ -83,7 +83,7 @@ namespace Tests
         [InlineData("PRES:CAT?")]
         [InlineData("PRES:OPEN 'Basic'")]
         [InlineData("PRES:SET:CAT?")]
-        [InlineData("APPL:CAT?")]
+        [InlineData("APP:CAT?")]
         [InlineData("TYPE CLAS")]
         [InlineData("LOAD #14<a/>")]
         [InlineData("NAME?")]
