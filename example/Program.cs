@@ -18,7 +18,7 @@ namespace Example
             RemoteController controller = args.Length > 0 ? new RemoteController(entry, int.Parse(args[0])) : new RemoteController(entry);
 
             controller.Start();
-            Console.WriteLine("Remote control started on port {0}; press Enter to stop.", args.Length > 0 ? args[0] : "5025");
+            Console.WriteLine("Remote control on port {0}; the log above tells whether it started. Press Enter to stop.", args.Length > 0 ? args[0] : "5025");
             Console.ReadLine();
             controller.Stop();
         }

@@ -414,9 +414,9 @@ namespace Agilent.B1500.RemoteControl
 
 		private static int ToPlcCount(string integTime)
 		{
-			// Removes the 3-character " PLC" suffix added by ToIntegTime. A name without that form
+			// Removes the 4-character " PLC" suffix added by ToIntegTime. A name without that form
 			// makes Substring or int.Parse throw.
-			return int.Parse(integTime.Substring(0, integTime.Length - 3));
+			return int.Parse(integTime.Substring(0, integTime.Length - 4));
 		}
 
 		// ------------------------------------------------------------

@@ -72,8 +72,11 @@ namespace Tests
         {
             using (Remote remote = Remote.Opened())
             {
-                remote.Send("LOAD " + Block("xx<Setup Name=\"Loaded\" Kind=\"Application\">\n<Parameter Name=\"V\" Type=\"Numeric\" Value=\"2\" /></Setup>"));
+                remote.Send("LOAD " + Block("xx<Setup Name=\"Loaded\" Kind=\"Application\">\n<Parameter Name=\"V\" Type=\"Numeric\" Value=\"2\" /><Parameter Name=\"C\" Type=\"Resource\" Value=\"SMU1\" /></Setup>"));
                 Assert.Equal("\"Loaded\";2", remote.Ask("NAME?;NUMB? 'V'"));
+                // A resource parameter without a Values list allows no resource.
+                remote.Send("STR 'C','SMU1'");
+                Assert.Equal(Remote.Rc("'SMU1' is not one of the parameter's resources."), remote.Error());
             }
         }
 

@@ -162,7 +162,7 @@ namespace Agilent.B1500.Session
 
         public IResourceDescriptorSet Values
         {
-            get { return new ResourceDescriptorSet(((string)Element.Attribute("Values")).Split(',').Select(v => new ResourceDescriptor(v)).ToArray()); }
+            get { return new ResourceDescriptorSet(((string)Element.Attribute("Values") ?? "").Split(',').Where(v => v.Length > 0).Select(v => new ResourceDescriptor(v)).ToArray()); }
         }
     }
 
