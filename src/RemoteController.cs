@@ -11,7 +11,7 @@ namespace Agilent.B1500.RemoteControl
         /// </summary>
         private const int DefaultPort = 5025;
 
-        readonly RemoteControlServer pserver;
+        readonly RemoteControlServer server;
 
         public RemoteController(IServiceEntry entry)
             : this(entry, DefaultPort)
@@ -19,7 +19,7 @@ namespace Agilent.B1500.RemoteControl
 
         public RemoteController(IServiceEntry entry, int port)
         {
-            pserver = new RemoteControlServer(entry, port);
+            server = new RemoteControlServer(entry, port);
         }
 
         public void Start()
@@ -30,7 +30,7 @@ namespace Agilent.B1500.RemoteControl
 
             try
             {
-                pserver.Start();
+                server.Start();
                 RemoteTracer.Inform("[RemoteController] Started Server:");
             }
             catch (Exception ex)
@@ -44,7 +44,7 @@ namespace Agilent.B1500.RemoteControl
         public void Stop()
         {
             RemoteTracer.Inform("[RemoteController] Stopping server...");
-            pserver.Stop();
+            server.Stop();
             RemoteTracer.Inform("[RemoteController] Server stopped.");
         }
 
@@ -52,10 +52,10 @@ namespace Agilent.B1500.RemoteControl
         {
             try
             {
-                string remoteEnabled = System.Environment.GetEnvironmentVariable("STA_DISABLE_REMOTE");
+                string remoteDisabled = System.Environment.GetEnvironmentVariable("STA_DISABLE_REMOTE");
                 // Any value, even an empty string, turns the server off; only an unset variable
                 // leaves it on.
-                return (remoteEnabled == null);
+                return (remoteDisabled == null);
             }
             catch
             {
