@@ -283,9 +283,9 @@ namespace Agilent.B1500.RemoteControl
 
             // The SIBLings query sits below [LATest], so it is reached as FETch:SIBLings? or
             // FETch:LATest:SIBLings?.
-            ScpiNode responseLifetimeNode = fetchResultNode.AddChild("[LATest]", null, 
+            ScpiNode latestResultNode = fetchResultNode.AddChild("[LATest]", null, 
                  new ScpiQuery(null, ui.SingleResultQuery, new ScpiParameter[] { queryResults }));
-            responseLifetimeNode.AddChild("SIBLings", null,
+            latestResultNode.AddChild("SIBLings", null,
                 new ScpiQuery(null, ui.BundledResultsQuery, new ScpiParameter[] { queryResults }));
 
             ScpiNode resultRecycleNode = resultNode.AddChild("RECycle");
@@ -359,9 +359,9 @@ namespace Agilent.B1500.RemoteControl
 
         private static void ComposeStandbySubsystem(ScpiTree tree, StandbyChannelUISupport ui)
         {
-            ScpiNode statusNode = tree.AddNodeToRoot("STANDby");
+            ScpiNode standbyNode = tree.AddNodeToRoot("STANDby");
 
-            statusNode.AddChild(new ScpiNode("STATe",
+            standbyNode.AddChild(new ScpiNode("STATe",
                 new ScpiCommand(new ScpiParameter[] { new BoolParameter(ui.StandbyState) },
                     ui.StandbyStateCommand), 
                 new ScpiQuery(new ScpiParameter[] {}, ui.StandbyStateQuery, new ScpiParameter[] { new BoolParameter(ui.StandbyState) })));
