@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using InstrumentException = Agilent.Cdf.Api.InstrumentException;
-using NotifyEvent = Agilent.Cdf.Api.SessionId;
+using SessionId = Agilent.Cdf.Api.SessionId;
 using ListValue = Agilent.Cdf.Api.UI.ListValue;
 using ScpiStatusNumber = Agilent.Cdf.Api.ScpiStatusNumber;
 
@@ -300,7 +300,7 @@ namespace Agilent.B1500.RemoteControl
             if (object.ReferenceEquals(ex, notifiedException))
                 return;
             notifiedException = ex;
-            NotifyEvent.PublishEverywhere(CreateInstrumentException(ex));
+            SessionId.PublishEverywhere(CreateInstrumentException(ex));
             RemoteTracer.Inform("PublishRuntimeError:{0}", ex.Message);
         }
 
