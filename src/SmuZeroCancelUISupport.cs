@@ -87,7 +87,6 @@ namespace Agilent.B1500.RemoteControl
 					string[] nameList = (string[]) smulist.ToArray();
 
 					// check whether every element in 'nameList' exists
-					ISmuZeroCancelItem[] availables = SmuZeroCancel.GetAvailableItems();
 					// Every name is validated before any bit is changed. An unknown name throws
 					// from GetSmuZeroCancelItem and leaves all marks untouched.
 					foreach (string name in nameList)
@@ -398,13 +397,13 @@ namespace Agilent.B1500.RemoteControl
 				count = 100;
 			else
 			{
-				int[] PlcCount = new int[] { 1, 2, 5, 10, 16, 25, 50, 100 };
-				// Starts at index 1 so PlcCount[i - 1] is the largest step not above count. An
+				int[] plcSteps = new int[] { 1, 2, 5, 10, 16, 25, 50, 100 };
+				// Starts at index 1 so plcSteps[i - 1] is the largest step not above count. An
 				// exact match such as 10 stops at the next step and keeps 10.
-				for (int i = 1; i < PlcCount.Length; i++)
-					if (count < PlcCount[i])
+				for (int i = 1; i < plcSteps.Length; i++)
+					if (count < plcSteps[i])
 					{
-						count = PlcCount[i - 1];
+						count = plcSteps[i - 1];
 						break;
 					}
 			}
@@ -426,7 +425,7 @@ namespace Agilent.B1500.RemoteControl
 
 		private delegate int PlcCountQueryHandler(string smu);
 
-		private delegate void FullRangeSetterHandler(string smu, bool count);
+		private delegate void FullRangeSetterHandler(string smu, bool value);
 
 		private delegate bool FullRangeQueryHandler(string smu);
 	}
