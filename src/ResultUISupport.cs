@@ -193,7 +193,6 @@ namespace Agilent.B1500.RemoteControl
         {
             // The file extension of output can't be specified.
             // Thus, a trick is to do a probe on each possible extensions.
-            string result;
             // This creates an empty .tmp file; the exporter writes beside it with its own
             // extension.
             string template = Path.GetTempFileName();	// The created file has extension ".tmp".
@@ -212,7 +211,7 @@ namespace Agilent.B1500.RemoteControl
                 {
                     if (File.Exists(file))
                     {
-                        try { using (StreamReader sr = new StreamReader(file, Encoding.UTF8)) { result = sr.ReadToEnd().Trim(); return result; } }
+                        try { using (StreamReader sr = new StreamReader(file, Encoding.UTF8)) { return sr.ReadToEnd().Trim(); } }
                         finally { try { File.Delete(file); } catch {} }
                     }
                 }
