@@ -1,7 +1,6 @@
 using System;
 using InstrumentException = Agilent.Cdf.Api.InstrumentException;
 using ScpiAccessor = Agilent.Cdf.Api.UI.Scpi.ScpiAccessor;
-using OutputBuffer = Agilent.Cdf.Api.SessionId;
 using ListValue = Agilent.Cdf.Api.UI.ListValue;
 using IServiceEntry = Agilent.B1500.Session.ServiceInterface.IServiceEntry;
 using Exception = System.Exception;
